@@ -636,9 +636,8 @@ public class EnemyLizardHunter : MonoBehaviour
         {
             foreach (Collider2D col in huntingZone.detectedColliders)
             {
-                // Any collider carrying a Damageable counts, not only ones tagged Player. Another
-                // live Damageable in the zone can therefore become the hunted target.
-                if (col.CompareTag("Player") || col.GetComponent<Damageable>() != null)
+                // Only a collider tagged Player that carries a live Damageable is the player.
+                if (col.CompareTag("Player"))
                 {
                     Damageable potentialPlayer = col.GetComponent<Damageable>();
                     if (potentialPlayer != null && potentialPlayer.IsAlive)
@@ -1371,10 +1370,8 @@ public class EnemyLizardHunter : MonoBehaviour
         Gizmos.color = color;
 
         Transform t = reference.transform;
-        // The offset is scaled by lossyScale and then passed through TransformPoint, which also
-        // applies scale. On a non-unit scale this draws the box further out than the real
-        // collider.
-        Vector3 worldCenter = t.TransformPoint(new Vector3(localOffset.x * t.lossyScale.x, localOffset.y * t.lossyScale.y, 0));
+        // TransformPoint applies the scale to the local offset, as the collider itself does.
+        Vector3 worldCenter = t.TransformPoint(new Vector3(localOffset.x, localOffset.y, 0));
 
         float sizeX = Mathf.Abs(size.x * t.lossyScale.x);
         float sizeY = Mathf.Abs(size.y * t.lossyScale.y);

@@ -795,7 +795,7 @@ public class GameManager : MonoBehaviour
         PlayerPrefs.SetInt("SaveData", 1);
         PlayerPrefs.SetInt("SavedGrenades", grenades);
         PlayerPrefs.SetInt("SavedParts", parts);
-        PlayerPrefs.SetString("SavedScene", SceneManager.GetActiveScene().name);
+        PlayerPrefs.SetString("SavedLevel", SceneManager.GetActiveScene().name);
 
         SaveHealth();
 

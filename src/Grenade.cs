@@ -270,7 +270,7 @@ public class Grenade : MonoBehaviour
             float rumbleIntensity = Mathf.Lerp(maxRumbleIntensity, minRumbleIntensity, distanceFactor);
             
             // Apply the rumble curve
-            rumbleIntensity *= rumbleFalloff.Evaluate(1 - distanceFactor);
+            rumbleIntensity *= rumbleFalloff.Evaluate(distanceFactor);
 
             // Ensure minimum feedback
             rumbleIntensity = Mathf.Max(rumbleIntensity, minRumbleIntensity);

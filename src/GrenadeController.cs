@@ -98,8 +98,8 @@ public class GrenadeController : MonoBehaviour
 
     public void OnGrenadeThrow(InputAction.CallbackContext context)
     {
-        // Input is ignored only when both alive and can-move are false.
-        if (!playerController.IsAlive && !playerController.CanMove)
+        // Input is ignored when the player is dead or unable to move.
+        if (!playerController.IsAlive || !playerController.CanMove)
             return;
 
         // Pressing starts the charge and releasing throws, so the hold time sets the force.
