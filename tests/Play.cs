@@ -73,5 +73,10 @@ public static class Play
     public static object Call(object target, string method, params object[] args)
         => target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
 
+    public static void Near(Color expected, Color actual)
+    {
+        Assert.True(Mathf.Abs(expected.r - actual.r) + Mathf.Abs(expected.g - actual.g) + Mathf.Abs(expected.b - actual.b) + Mathf.Abs(expected.a - actual.a) < 1e-3f, $"{expected} != {actual}");
+    }
+
     public static string Scene => SceneManager.GetActiveScene().name;
 }
