@@ -154,6 +154,8 @@ public static class Scenes
         EngineHost.Set(hunter.AddComponent<TouchingDirections>(), "groundLayer", ground);
         hunter.AddComponent<Animator>().SetBool(AnimationStrings.canMove, true);
         EnemyLizardHunter hunterScript = hunter.AddComponent<EnemyLizardHunter>();
+        // Awake turns the serialized direction round, and the first physics step turns it back.
+        EngineHost.Set(hunterScript, "_walkDirection", EnemyLizardHunter.WalkableDirection.Left);
         hunterHealth.damageableHit.AddListener(hunterScript.OnHit);
         hunterScript.attackZone = Zone("AttackZone", hunter.transform, 1.2f, 1f, 1.4f, 1.8f, AttackZoneLayer);
         hunterScript.cliffDetectionZone = Zone("CliffDetectionZone", hunter.transform, 0.8f, -0.1f, 0.3f, 0.3f, 0);

@@ -170,8 +170,11 @@ namespace UnityEngine
 
         private static Collider2D[] Enabled() => Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled).ToArray();
 
+        // Shapes that only touch, within rounding, don't overlap.
+        private const float Skin = 1e-4f;
+
         private static bool Overlaps(Bounds a, Bounds b)
-            => a.min.x < b.max.x && a.max.x > b.min.x && a.min.y < b.max.y && a.max.y > b.min.y;
+            => a.min.x < b.max.x - Skin && a.max.x > b.min.x + Skin && a.min.y < b.max.y - Skin && a.max.y > b.min.y + Skin;
 
         // Pairs on one body, ignored pairs and ignored layers never touch.
         private static bool CanTouch(Collider2D a, Collider2D b)
