@@ -56,18 +56,21 @@ public class GrenadeTests
         Assert.Equal(-6.5f * 0.7071f, grenade.GetComponent<Rigidbody2D>().velocity.x, 1);
 
         Play.Wait(1.1f);
+        GameManager.Instance.grenades = 3;
         Program.Press(KeyCode.F);
-        Play.Wait(3f);
+        Play.Wait(2.5f);
         grenade = Held;
         Program.Release(KeyCode.F);
-        Assert.True(grenade == null || grenade.GetComponent<Rigidbody2D>().velocity.magnitude > 19.9f);
+        Assert.Equal(20f, grenade.GetComponent<Rigidbody2D>().velocity.magnitude, 3);
 
         Play.Wait(1.1f);
         Program.Press(KeyCode.F);
         grenade = Held;
+        Assert.NotNull(grenade);
         Thrower.CancelGrenade();
         Play.Frames(1);
         Assert.True(grenade == null && !Thrower.IsCharging());
+        Assert.Equal(2, GameManager.Instance.grenades);
         GameManager.Instance.grenades = 0;
         Program.Press(KeyCode.F);
         Assert.False(Thrower.IsCharging());

@@ -212,6 +212,9 @@ public class HunterTests
         Assert.True(Hunter.transform.localScale.x < 0f && State == "Hunting");
         Gizmos.wireCubeCenters.Clear();
         Play.Call(Hunter, "OnDrawGizmos");
+        Assert.Contains(Gizmos.wireCubeCenters, c => c == Player.transform.position);
+        Assert.Contains(Gizmos.wireCubeCenters, c => c == capsule.bounds.center);
+        Gizmos.wireCubeCenters.Clear();
         Play.Call(Hunter, "OnDrawGizmosSelected");
         Assert.Contains(Gizmos.wireCubeCenters, c => c == capsule.bounds.center);
     }
