@@ -137,7 +137,8 @@ namespace UnityEngine
         private static readonly HashSet<(Collider2D, Collider2D)> ignoredPairs = new HashSet<(Collider2D, Collider2D)>();
         private static readonly bool[,] ignoredLayers = new bool[32, 32];
         private static readonly Dictionary<Collider2D, HashSet<Collider2D>> triggerContents = new Dictionary<Collider2D, HashSet<Collider2D>>();
-        private static HashSet<(Rigidbody2D, Collider2D)> contacts = new HashSet<(Rigidbody2D, Collider2D)>();
+        // Each body's solid contacts of the last step, with the move that each one stopped.
+        private static Dictionary<(Rigidbody2D, Collider2D), Vector2> contacts = new Dictionary<(Rigidbody2D, Collider2D), Vector2>();
 
         public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true)
         {
@@ -190,7 +191,7 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             Collider2D[] all = Enabled();
-            var touching = new HashSet<(Rigidbody2D, Collider2D)>();
+            var touching = new Dictionary<(Rigidbody2D, Collider2D), Vector2>();
             var bodies = Object.FindObjectsOfType<Rigidbody2D>().Where(rb => rb.simulated && !rb.isKinematic).ToArray();
             foreach (Rigidbody2D rb in bodies)
             {
@@ -225,17 +226,21 @@ namespace UnityEngine
             }
         }
 
-        // A move that would newly overlap a solid collider is undone on that axis, its speed set to 0.
-        private static void Move(Rigidbody2D rb, Collider2D[] own, Collider2D[] all, Vector2 delta, HashSet<(Rigidbody2D, Collider2D)> touching)
+        // A move that would newly overlap a solid collider, overlap one deeper on its axis, or go on into
+        // one that stopped the same move before and that it overlaps, is undone on that axis, its speed
+        // set to 0.
+        private static void Move(Rigidbody2D rb, Collider2D[] own, Collider2D[] all, Vector2 delta, Dictionary<(Rigidbody2D, Collider2D), Vector2> touching)
         {
             if (delta.x == 0f && delta.y == 0f)
             {
                 return;
             }
+            bool alongX = delta.x != 0f;
             Collider2D[] solids = all.Where(o => !o.isTrigger && own.Any(c => CanTouch(c, o))).ToArray();
-            var before = new HashSet<Collider2D>(solids.Where(o => own.Any(c => CanTouch(c, o) && Overlaps(c.bounds, o.bounds))));
+            float[] before = solids.Select(o => Depth(own, o, alongX)).ToArray();
             rb.transform.position += (Vector3)delta;
-            Collider2D[] hits = solids.Where(o => !before.Contains(o) && own.Any(c => CanTouch(c, o) && Overlaps(c.bounds, o.bounds))).ToArray();
+            Collider2D[] hits = solids.Where((o, i) => Depth(own, o, alongX) > before[i] + Skin
+                || (before[i] > 0f && contacts.TryGetValue((rb, o), out Vector2 stopped) && stopped.x * delta.x + stopped.y * delta.y > 0f)).ToArray();
             if (hits.Length == 0)
             {
                 return;
@@ -245,8 +250,8 @@ namespace UnityEngine
             rb.velocity = delta.x != 0f ? new Vector2(0f, v.y) : new Vector2(v.x, 0f);
             foreach (Collider2D other in hits)
             {
-                touching.Add((rb, other));
-                if (contacts.Contains((rb, other)))
+                touching[(rb, other)] = delta;
+                if (contacts.ContainsKey((rb, other)))
                 {
                     continue;
                 }
@@ -256,6 +261,17 @@ namespace UnityEngine
                 EngineHost.SendToObject(rb.gameObject, "OnCollisionEnter2D", new Collision2D { collider = other, relativeVelocity = relative });
                 EngineHost.SendToObject(other.gameObject, "OnCollisionEnter2D", new Collision2D { collider = mine, relativeVelocity = -relative });
             }
+        }
+
+        // How far the body's colliders reach into a solid along the axis; 0 where they don't overlap it.
+        private static float Depth(Collider2D[] own, Collider2D other, bool alongX)
+        {
+            Bounds b = other.bounds;
+            return own.Where(c => CanTouch(c, other) && Overlaps(c.bounds, b)).Select(c =>
+            {
+                Bounds a = c.bounds;
+                return alongX ? Math.Min(a.max.x, b.max.x) - Math.Max(a.min.x, b.min.x) : Math.Min(a.max.y, b.max.y) - Math.Max(a.min.y, b.min.y);
+            }).DefaultIfEmpty(0f).Max();
         }
 
         // A collider that goes away leaves every trigger that held it.

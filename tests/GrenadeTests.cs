@@ -134,11 +134,17 @@ public class GrenadeTests
         public int Count => source.impulseCount;
     }
 
-    // Job 23: in flight the grenade spins, skips the player just after the throw, and sounds on impact.
+    // Job 23: in flight the grenade spins, skips the player just after the throw, and sounds on impact;
+    // it comes to rest on the floor and its explosion there hurts the hunter standing by.
     [Fact]
     public void ThrownGrenadeSpinsAndSoundsOnImpact()
     {
         Play.Start("lvl1");
+        Play.Object("Player").transform.position = Vector3.zero;
+        GameObject hunter = Play.Object("LizardHunter");
+        hunter.transform.position = new Vector3(10f, 0f, 0f);
+        hunter.GetComponent<Animator>().SetBool(AnimationStrings.canMove, false);
+        hunter.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
         Program.Press(KeyCode.F);
         Play.Frames(1);
         GameObject grenade = Held;
@@ -150,6 +156,8 @@ public class GrenadeTests
         Assert.True(Play.Get<bool>(grenade.GetComponent<Grenade>(), "playerCollisionEnabled"));
         Play.Wait(1.5f);
         Assert.Contains(EngineHost.clipsPlayedAtPoint, c => c.name == "GrenadeBounce");
+        Play.Wait(1.2f);
+        Assert.True(hunter.GetComponent<Damageable>().Health < 100);
     }
 
     // Job 24: the grenade blinks and pulses in its last seconds only.

@@ -63,7 +63,7 @@ public class HunterTests
         Put(Player, -18f, 0f);
         GameObject other = new GameObject("OtherEnemy", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Damageable));
         other.layer = Scenes.EnemyLayer;
-        Put(other, 12f, 0f);
+        Put(other, 16f, 0.5f);
         Play.Wait(0.5f);
         Assert.Equal("Patrol", State);
 
@@ -165,8 +165,8 @@ public class HunterTests
         Assert.True(Reaches(7f, 0f, 1.5f));
     }
 
-    // Job 30: a hit knocks it back; at death the collider shrinks, a teleport stops, it fades and is
-    // destroyed, and a boss shows its hidden objects.
+    // Job 30: a hit knocks it back; at death the collider shrinks, a teleport stops, it fades without
+    // sinking into the floor and is destroyed, and a boss shows its hidden objects.
     [Fact]
     public void HitAndDeath()
     {
@@ -180,21 +180,24 @@ public class HunterTests
         });
         Play.Load("boss");
         Assert.Null(Play.Object("Exit"));
+        Put(Player, -18f, 0f);
         Damageable health = Hunter.GetComponent<Damageable>();
         health.Hit(10, new Vector2(5f, 2f));
         Assert.Equal(5f, Hunter.GetComponent<Rigidbody2D>().velocity.x);
-        Play.Wait(0.3f);
+        Play.Wait(0.6f);
 
         EnemyLizardHunter hunter = Hunter;
         EngineHost.Set(hunter, "activeTeleportCoroutine", hunter.StartCoroutine((IEnumerator)Play.Call(hunter, "TeleportToPosition", new Vector2(0f, 0f))));
         Play.Frames(3);
         health.Health = 0;
         Play.Frames(1);
+        float standing = hunter.transform.position.y;
         Play.Near(Color.white, hunter.GetComponent<SpriteRenderer>().color);
         Assert.Equal(new Vector2(3.093381f, 0.3781498f), hunter.GetComponent<CapsuleCollider2D>().size);
         Assert.NotNull(Play.Object("Exit"));
         Play.Wait(2.5f);
         Assert.NotEqual(0f, hunter.transform.position.x);
+        Assert.Equal(standing, hunter.transform.position.y);
         Assert.True(hunter.GetComponent<SpriteRenderer>().color.a < 1f);
         Play.Wait(0.6f);
         Assert.Null(Play.Find<EnemyLizardHunter>());
