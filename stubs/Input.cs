@@ -45,7 +45,7 @@ namespace UnityEngine
 
         public static void Release(KeyCode key) => held.Remove(key);
 
-        /// <summary>The host sets "Mouse X" or "Mouse Y".</summary>
+        /// <summary>The host sets "Mouse X", "Mouse Y", or the project's stick axes "3rd axis" and "4th axis".</summary>
         public static void SetAxis(string axis, float value) => hostAxes[axis] = value;
 
         /// <summary>The host connects a joystick by the name the engine reports.</summary>
@@ -75,6 +75,8 @@ namespace UnityEngine
                 case "Vertical": return Pair(KeyCode.DownArrow, KeyCode.S, KeyCode.UpArrow, KeyCode.W);
                 case "Mouse X":
                 case "Mouse Y":
+                case "3rd axis":
+                case "4th axis":
                     return hostAxes.TryGetValue(axisName, out float v) ? v : 0f;
                 default:
                     throw new ArgumentException($"Input Axis {axisName} is not setup.");

@@ -41,8 +41,8 @@ public class ManagerTests
         Assert.False(Music.isPlaying);
     }
 
-    // Job 20: Escape, Xbox Start or PlayStation button 9 quit after resetting the light; a controller
-    // connection sets the light up again.
+    // Job 20: Escape, Xbox Start or PlayStation button 9 with the sticks centred quit after resetting
+    // the light; a controller connection sets the light up again.
     [Fact]
     public void EscapeManagerQuits()
     {
@@ -53,7 +53,13 @@ public class ManagerTests
         Play.Frames(1);
         Play.Near(GameManager.Instance.menuColor, pad.lightBarColor);
         Play.Tap(KeyCode.JoystickButton7);
+        Input.SetAxis("3rd axis", 0.7f);
+        Play.Tap(KeyCode.JoystickButton9);
+        Input.SetAxis("3rd axis", 0f);
+        Input.SetAxis("4th axis", -0.3f);
+        Play.Tap(KeyCode.JoystickButton9);
         Assert.False(EngineHost.HasQuit);
+        Input.SetAxis("4th axis", 0f);
         Play.Tap(KeyCode.JoystickButton9);
         Assert.True(EngineHost.HasQuit);
         Play.Near(Color.blue, pad.lightBarColor);
