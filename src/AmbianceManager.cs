@@ -193,10 +193,10 @@ public class AmbianceManager : MonoBehaviour
                 currentScene = newScene;
                 PlayMusicForScene(newScene);
             }
-            else if (!audioSource.isPlaying)
+            else if (!audioSource.isPlaying || isFading)
             {
-                // Primera vez o no está sonando (ej: volvemos de un menú)
-                Debug.Log($"[AmbianceManager] Entering music zone but not playing, starting music for {newScene}");
+                // Primera vez, no está sonando (ej: volvemos de un menú) o un fade sigue en curso
+                Debug.Log($"[AmbianceManager] Entering music zone but not playing or still fading, starting music for {newScene}");
                 currentScene = newScene;
                 PlayMusicForScene(newScene);
             }
@@ -249,8 +249,8 @@ public class AmbianceManager : MonoBehaviour
         Debug.Log($"[AmbianceManager] PlayMusicForScene called for: {sceneName}");
         
         StopFadeRoutine();
-        // Cleared by hand because the coroutine stopped above never reached its own reset. Without
-        // this, Update's fallback would stay blocked for good.
+        // StopFadeRoutine already clears it, because a stopped coroutine never reaches its own
+        // reset. Without that, Update's fallback would stay blocked for good.
         isFading = false; // Reset fading flag para permitir cambio inmediato
         AudioClip newTrack = null;
 
@@ -296,6 +296,12 @@ public class AmbianceManager : MonoBehaviour
                 fadeRoutine = StartCoroutine(FadeIn_Unscaled());
                 Debug.Log($"[AmbianceManager] audioSource.Play() called - isPlaying: {audioSource.isPlaying}");
             }
+            else if (audioSource.volume != volume)
+            {
+                // A fade-out or crossfade stopped above left the volume part way: fade back from there
+                Debug.Log($"[AmbianceManager] Same track playing at volume {audioSource.volume}, fading back in");
+                fadeRoutine = StartCoroutine(FadeIn_Unscaled());
+            }
             else
             {
                 Debug.Log($"[AmbianceManager] Music already playing correctly, no action needed");
@@ -319,6 +325,7 @@ public class AmbianceManager : MonoBehaviour
             StopCoroutine(fadeRoutine);
             fadeRoutine = null;
         }
+        isFading = false;
     }
 
     // Corutina para fade out (volumen -> 0) y pausar
@@ -372,15 +379,15 @@ public class AmbianceManager : MonoBehaviour
         float elapsed = 0f;
         float duration = Mathf.Max(0.0001f, fadeDuration);
 
-        // Asegurarse que empezamos desde 0 y que la pista está sonando
-        audioSource.volume = 0f;
+        // Empezar desde el volumen actual (0 tras una pausa) y asegurarse que la pista está sonando
+        float startVolume = audioSource.volume;
         if (!audioSource.isPlaying)
             audioSource.Play();
 
         while (elapsed < duration)
         {
             elapsed += Time.unscaledDeltaTime;
-            audioSource.volume = Mathf.Lerp(0f, volume, elapsed / duration);
+            audioSource.volume = Mathf.Lerp(startVolume, volume, elapsed / duration);
             yield return null; // esperar fotograma
         }
 
@@ -440,8 +447,8 @@ public class AmbianceManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Cancelling a fade leaves isFading true, which blocks the Update fallback until
-    /// PlayMusicForScene clears it. StopMusic, ResumeMusic and PauseMusic all do this.
+    /// StopMusic, ResumeMusic and PauseMusic each cancel a running fade. StopFadeRoutine clears
+    /// isFading with it, so SetVolume and the Update fallback apply again at once.
     /// </summary>
     public void StopMusic()
     {
@@ -452,6 +459,8 @@ public class AmbianceManager : MonoBehaviour
     public void ResumeMusic()
     {
         StopFadeRoutine();
+        // A fade-out leaves the volume part way or at 0; resuming plays at the set volume.
+        audioSource.volume = volume;
         if (!audioSource.isPlaying)
             audioSource.Play();
     }

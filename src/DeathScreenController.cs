@@ -136,10 +136,10 @@ public class DeathScreenController : MonoBehaviour
         // --- CONFIRM ACTION ---
         bool confirmInput = false;
         if (gamepad != null) confirmInput = gamepad.buttonSouth.wasPressedThisFrame;
-        if (!confirmInput)
+        if (gamepad == null)
         {
-            // Legacy joystick button 1 is read only when the Input System gamepad reported no
-            // south press this frame.
+            // Legacy joystick button 1 is read only when the Input System reports no gamepad. On
+            // pads that it does report, such as an Xbox pad, button 1 is the east (back) button.
             confirmInput = Input.GetKeyDown(KeyCode.JoystickButton1) || Input.GetKeyDown(KeyCode.Joystick1Button1);
         }
 

@@ -212,7 +212,8 @@ public class EndScreenController : MonoBehaviour
             ShowText();
         }
         
-        currentState = EndScreenState.ShowingSlideshow;
+        // With no slideshow image the text is already shown, so the next press leaves.
+        currentState = slideshowImage != null ? EndScreenState.ShowingSlideshow : EndScreenState.ShowingText;
     }
     
     void HideAllElements()

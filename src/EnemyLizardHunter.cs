@@ -241,7 +241,7 @@ public class EnemyLizardHunter : MonoBehaviour
         }
 
         // MANUAL TELEPORT TEST (Press T key)
-        if (Input.GetKeyDown(KeyCode.T) && playerTransform != null)
+        if (Input.GetKeyDown(KeyCode.T) && playerTransform != null && !isTeleporting)
         {
             Debug.Log("=== MANUAL TELEPORT TEST ===");
             Debug.Log($"Player positions logged: {playerGroundPositions.Count}");
@@ -481,6 +481,8 @@ public class EnemyLizardHunter : MonoBehaviour
         {
             if (debugMode)
                 Debug.Log("Hunter: Already teleporting, cancelling anti-camp");
+            // Cleared so the camping check can start the anti-camp teleport once this one ends.
+            isCamping = false;
             yield break;
         }
 
@@ -516,6 +518,9 @@ public class EnemyLizardHunter : MonoBehaviour
             
             // Wait for it to complete
             yield return activeTeleportCoroutine;
+            // The player may have died meanwhile, and StopHunting has then reset the camping state.
+            if (playerTransform == null)
+                yield break;
 
             // Reset camping timer after teleport
             playerCampingPosition = (Vector2)playerTransform.position;
@@ -531,6 +536,9 @@ public class EnemyLizardHunter : MonoBehaviour
             // Fallback: teleport on player
             activeTeleportCoroutine = StartCoroutine(TeleportToPosition(playerTransform.position));
             yield return activeTeleportCoroutine;
+            // The player may have died meanwhile, and StopHunting has then reset the camping state.
+            if (playerTransform == null)
+                yield break;
 
             // Reset camping timer
             playerCampingPosition = (Vector2)playerTransform.position;
@@ -1387,8 +1395,8 @@ public class EnemyLizardHunter : MonoBehaviour
         }
         else
         {
-            // Horizontal: swap eixos antes de desenhar em local space.
-            DrawWireCapsuleLocal(new Vector2(sizeY, sizeX));
+            // Horizontal: size is still width by height in local space; only the caps turn.
+            DrawWireCapsuleLocal(new Vector2(sizeX, sizeY));
         }
 
         Gizmos.matrix = oldMatrix;

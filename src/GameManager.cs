@@ -79,6 +79,10 @@ public class GameManager : MonoBehaviour
             // they point to is replaced. That is why FindUIElements runs again after each load.
             DontDestroyOnLoad(gameObject);
 
+            // A fill set in the Inspector is measured before a registering player can shrink it.
+            if (healthBarFill != null)
+                healthBarInitialScale = healthBarFill.localScale;
+
             // Load saved health from PlayerPrefs on first load
             LoadSavedHealth();
         }
@@ -576,7 +580,8 @@ public class GameManager : MonoBehaviour
             partsText = canvas.transform.Find("PartsText")?.GetComponent<TextMeshProUGUI>();
 
             Transform healthFill = canvas.transform.Find("HealthBarContainer/FillImage");
-            if (healthFill != null)
+            // The fill already held, for example from the Inspector, was measured before.
+            if (healthFill != null && healthFill != healthBarFill)
             {
                 healthBarFill = healthFill.GetComponent<RectTransform>();
                 if (healthBarFill != null)

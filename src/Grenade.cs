@@ -223,7 +223,8 @@ public class Grenade : MonoBehaviour
             GameObject explosion = Instantiate(explosionEffectPrefab, transform.position, Quaternion.identity);
             // The impulse fires only on the prefab path. The fallback particle path gives no
             // camera shake.
-            impulseSource.GenerateImpulse();
+            if (impulseSource != null)
+                impulseSource.GenerateImpulse();
             Destroy(explosion, 2f);
         }
         else if (explosionEffect != null)

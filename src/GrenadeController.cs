@@ -68,6 +68,7 @@ public class GrenadeController : MonoBehaviour
         }
         else if (trajectoryLine != null)
         {
+            trajectoryLine.positionCount = trajectoryPoints;
             trajectoryLine.sortingLayerName = trajectorySortingLayer;
             trajectoryLine.sortingOrder = trajectorySortingOrder;
         }

@@ -247,10 +247,10 @@ public class MainMenuController : MonoBehaviour
         {
             submitPressed = gamepad.buttonSouth.wasPressedThisFrame;
         }
-        if (!submitPressed)
+        if (gamepad == null)
         {
-            // A legacy joystick button is checked as well, for pads the new Input System does not
-            // report.
+            // A legacy joystick button is checked instead, for pads the new Input System does not
+            // report. On pads that it does report, such as an Xbox pad, button 1 is east (back).
             submitPressed = Input.GetKeyDown(KeyCode.JoystickButton1) || Input.GetKeyDown(KeyCode.Joystick1Button1);
         }
         

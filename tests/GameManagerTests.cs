@@ -45,6 +45,21 @@ public class GameManagerTests
         Play.Load("lvl2");
         Play.Wait(0.15f);
         Assert.Equal("2", Play.Object("Canvas").transform.Find("PartsText").GetComponent<TextMeshProUGUI>().text);
+
+        // A fill set in the Inspector keeps its full width as the baseline, whatever the health
+        // that the player registers with before the lookup.
+        EngineHost.Reset();
+        Scenes.Register();
+        EngineHost.RegisterScene("hud", () =>
+        {
+            Scenes.Level();
+            GameObject.Find("GameManager").GetComponent<GameManager>().healthBarFill = (RectTransform)GameObject.Find("Canvas").transform.Find("HealthBarContainer/FillImage");
+        });
+        PlayerPrefs.SetInt("SaveData", 1);
+        PlayerPrefs.SetInt("SavedHealth", 50);
+        Play.Load("hud");
+        Play.Wait(0.15f);
+        Assert.Equal(0.5f, Fill, 3);
     }
 
     // Job 6: a registered player gets the saved health back, or its health is recorded.

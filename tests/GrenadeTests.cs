@@ -79,6 +79,18 @@ public class GrenadeTests
         Play.Object("Player").GetComponent<Damageable>().Health = 0;
         Program.Press(KeyCode.F);
         Assert.Null(Held);
+
+        // A trajectory line set in the Inspector gets a point for each trajectory step.
+        Play.Start("lvl1");
+        EngineHost.RegisterScene("line", () =>
+        {
+            Scenes.Level();
+            GameObject.Find("Player").GetComponent<GrenadeController>().trajectoryLine = new GameObject("Line").AddComponent<LineRenderer>();
+        });
+        Play.Load("line");
+        Program.Press(KeyCode.F);
+        Play.Frames(1);
+        Assert.Equal(Thrower.trajectoryPoints, Thrower.trajectoryLine.positionCount);
     }
 
     // Job 23: the explosion plays its effect and sound, shakes the camera, damages and pushes each
@@ -123,6 +135,14 @@ public class GrenadeTests
         Assert.Equal(0.15f, pad.lowFrequencyMotorSpeed, 3);
         Assert.Equal(100, player.Health);
         Assert.Equal(75, hunter.Health);
+
+        // With no impulse source the explosion still hurts, and the grenade is gone.
+        Play.Wait(0.3f);
+        grenade = Spawn(hunter.transform.position.x + 2.5f, hunter.transform.position.y, 0.01f);
+        EngineHost.Set(grenade, "impulseSource", null);
+        Play.Frames(1);
+        Assert.Null(Play.Object("Grenade(Clone)"));
+        Assert.True(hunter.Health < 75);
     }
 
     private class CinemachineImpulseCount

@@ -163,6 +163,17 @@ public class HunterTests
         Put(Player, 4f, 0f);
         Put(Hunter.gameObject, -15f, 0f);
         Assert.True(Reaches(7f, 0f, 1.5f));
+
+        // A threshold reached during a vertical teleport gives the anti-camp teleport after it.
+        Play.Start("lvl1");
+        Hunter.campingTimeThreshold = 1f;
+        Hunter.huntingRange = 40f;
+        Put(Player, 8f, 0f);
+        Put(Hunter.gameObject, -15f, 0f);
+        Play.Wait(0.8f);
+        EnemyLizardHunter hunter = Hunter;
+        EngineHost.Set(hunter, "activeTeleportCoroutine", hunter.StartCoroutine((IEnumerator)Play.Call(hunter, "TeleportToPosition", new Vector2(-15f, 0f))));
+        Assert.True(Reaches(8f, 0f, 1.5f));
     }
 
     // Job 30: a hit knocks it back; at death the collider shrinks, a teleport stops, it fades without

@@ -17,6 +17,13 @@ public class ManagerTests
         Assert.Equal(("Levels1To3Theme", true, 0.5f), (Music.clip.name, Music.isPlaying, Music.volume));
         Play.Load("lvl2");
         Assert.Equal(("Levels1To3Theme", true), (Music.clip.name, Music.isPlaying));
+        // Back in a level with the same track while the fade-out runs, the music fades in again.
+        Play.Load("menu");
+        Play.Wait(0.5f);
+        Play.Load("lvl3");
+        Assert.True(Music.volume > 0.2f);
+        Play.Wait(1.1f);
+        Assert.Equal(("Levels1To3Theme", true, 0.5f), (Music.clip.name, Music.isPlaying, Music.volume));
         Play.Load("lvl4");
         Play.Wait(1.1f);
         Assert.Equal("Level4Theme", Music.clip.name);
@@ -30,6 +37,22 @@ public class ManagerTests
         Assert.Equal(0.5f, Music.volume);
         Assert.Same(first, AmbianceManager.Instance);
         Assert.Single(Object.FindObjectsOfType<AmbianceManager>());
+        // Back to lvl4 while the crossfade away from its track still fades out: it fades in again.
+        Play.Load("lvl3");
+        Play.Wait(0.5f);
+        Play.Load("lvl4");
+        Play.Wait(1.1f);
+        Assert.Equal(("Level4Theme", 0.5f), (Music.clip.name, Music.volume));
+        // ResumeMusic during a fade-out, or after it paused the music, plays at the set volume.
+        Play.Load("menu");
+        Play.Wait(0.5f);
+        first.ResumeMusic();
+        first.SetVolume(0.4f);
+        Assert.Equal((true, 0.4f), (Music.isPlaying, Music.volume));
+        Play.Load("menu");
+        Play.Wait(1.1f);
+        first.ResumeMusic();
+        Assert.Equal((true, 0.4f), (Music.isPlaying, Music.volume));
 
         first.SetVolume(0.3f);
         Assert.Equal(0.3f, Music.volume);

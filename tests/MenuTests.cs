@@ -93,6 +93,10 @@ public class MenuTests
         Play.Wait(0.2f);
         Play.Tap(KeyCode.W);
         Assert.Equal(2, Index());
+        // With a pad that the Input System reports, legacy button 1 (east on common pads) is no confirm.
+        UnityEngine.InputSystem.Gamepad.current = new UnityEngine.InputSystem.Gamepad();
+        Play.Tap(KeyCode.JoystickButton1);
+        Assert.False(EngineHost.HasQuit);
 
         Input.SetAxis("Mouse X", 1f);
         Play.Frames(1);

@@ -77,6 +77,10 @@ public class ScreenTests
         Play.Wait(0.2f);
         Play.Tap(KeyCode.LeftArrow);
         Assert.Equal(1, Index());
+        // With a pad that the Input System reports, legacy button 1 (east on common pads) is no confirm.
+        UnityEngine.InputSystem.Gamepad.current = new UnityEngine.InputSystem.Gamepad();
+        Play.Tap(KeyCode.JoystickButton1);
+        Assert.False(EngineHost.HasQuit);
         Play.Tap(KeyCode.Return);
         Assert.True(EngineHost.HasQuit);
     }
