@@ -23,6 +23,10 @@ public class HunterTests
         return false;
     }
 
+    // Starts a teleport as the hunter's own checks do, keeping its coroutine where death stops it.
+    private static void StartTeleport(EnemyLizardHunter hunter, Vector2 to)
+        => EngineHost.Set(hunter, "activeTeleportCoroutine", hunter.StartCoroutine((IEnumerator)Play.Call(hunter, "TeleportToPosition", to)));
+
     private static void Put(GameObject go, float x, float y)
     {
         go.transform.position = new Vector3(x, y, 0f);
@@ -172,7 +176,7 @@ public class HunterTests
         Put(Hunter.gameObject, -15f, 0f);
         Play.Wait(0.8f);
         EnemyLizardHunter hunter = Hunter;
-        EngineHost.Set(hunter, "activeTeleportCoroutine", hunter.StartCoroutine((IEnumerator)Play.Call(hunter, "TeleportToPosition", new Vector2(-15f, 0f))));
+        StartTeleport(hunter, new Vector2(-15f, 0f));
         Assert.True(Reaches(8f, 0f, 1.5f));
     }
 
@@ -198,7 +202,7 @@ public class HunterTests
         Play.Wait(0.6f);
 
         EnemyLizardHunter hunter = Hunter;
-        EngineHost.Set(hunter, "activeTeleportCoroutine", hunter.StartCoroutine((IEnumerator)Play.Call(hunter, "TeleportToPosition", new Vector2(0f, 0f))));
+        StartTeleport(hunter, new Vector2(0f, 0f));
         Play.Frames(3);
         health.Health = 0;
         Play.Frames(1);
