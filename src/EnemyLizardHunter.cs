@@ -523,7 +523,7 @@ public class EnemyLizardHunter : MonoBehaviour
                 yield break;
 
             // Reset camping timer after teleport
-            playerCampingPosition = (Vector2)playerTransform.position;
+            playerCampingPosition = playerTransform.position;
             playerCampingStartTime = Time.time;
             isCamping = false;
             lastTeleportTime = Time.time;
@@ -541,7 +541,7 @@ public class EnemyLizardHunter : MonoBehaviour
                 yield break;
 
             // Reset camping timer
-            playerCampingPosition = (Vector2)playerTransform.position;
+            playerCampingPosition = playerTransform.position;
             playerCampingStartTime = Time.time;
             isCamping = false;
             lastTeleportTime = Time.time;

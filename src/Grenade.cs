@@ -265,7 +265,7 @@ public class Grenade : MonoBehaviour
         if (distanceToPlayer <= rumbleFeedbackRange)
         {
             // Calculate distance factor (0 at the explosion, 1 at max range)
-            float distanceFactor = Mathf.Clamp01((distanceToPlayer / rumbleFeedbackRange));
+            float distanceFactor = Mathf.Clamp01(distanceToPlayer / rumbleFeedbackRange);
             
             // Use linear interpolation between max and min intensity based on distance
             float rumbleIntensity = Mathf.Lerp(maxRumbleIntensity, minRumbleIntensity, distanceFactor);
