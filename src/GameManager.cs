@@ -749,7 +749,7 @@ public class GameManager : MonoBehaviour
         }
 
         // Reset to PlayStation default blue
-        Color defaultBlue = new Color(0f, 0f, 1f, 1f);
+        Color defaultBlue = Color.blue;
 
         if (currentGamepad is DualShockGamepad dualShock)
         {
