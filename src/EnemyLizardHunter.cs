@@ -654,7 +654,6 @@ public class EnemyLizardHunter : MonoBehaviour
                         if (debugMode)
                         {
                             Debug.Log("Hunter: Player detected via hunting zone!");
-                            break;
                         }
                         break;
                     }
