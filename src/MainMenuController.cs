@@ -254,9 +254,9 @@ public class MainMenuController : MonoBehaviour
             submitPressed = Input.GetKeyDown(KeyCode.JoystickButton1) || Input.GetKeyDown(KeyCode.Joystick1Button1);
         }
         
-        bool mouseOrKeySubmit = Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
+        bool keySubmitPressed = Input.GetKeyDown(KeyCode.Space) || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
         
-        if (mouseOrKeySubmit)
+        if (keySubmitPressed)
         {
             // Space or Enter after mouse use first switches to keyboard focus, then confirms the
             // current button on the same press.
