@@ -56,8 +56,8 @@ public class EndScreenController : MonoBehaviour
     }
     
     /// <summary>
-    /// Start sets this through ShowSlideshow. When the slideshow image is missing, it is still
-    /// assigned after ShowText has run, so input goes through the slideshow branch.
+    /// Start sets this through ShowSlideshow. When the slideshow image is missing, ShowText has
+    /// already run and the state is ShowingText.
     /// </summary>
     private EndScreenState currentState = EndScreenState.ShowingSlideshow;
     private bool isGoodEnding = false;
